@@ -112,11 +112,11 @@ namespace SaveScriptState
 		/// </summary>
 		string FormatFileName(string filename)
 		{
-			if (filename.StartsWith(searchDir, StringComparison.OrdinalIgnoreCase))
+			if (filename.StartsWith(searchDir + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
 			{
 				return filename.Substring(searchDir.Length + 1);
 			}
-			else if (filename.StartsWith(projectDir, StringComparison.OrdinalIgnoreCase))
+			else if (filename.StartsWith(projectDir + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
 			{
 				return filename.Substring(projectDir.Length + 1);
 			}
@@ -240,12 +240,19 @@ namespace SaveScriptState
 				using (StreamWriter sw = new StreamWriter(Path.Combine(dir, "state.ini")))
 				{
 					OnStartProgress();
-					SaveState(sw);
-					OnEndProgress();
+					try
+					{
+						SaveState(sw);
+					}
+					finally
+					{
+						OnEndProgress();
+					}
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				MessageBox.Show(ex.Message, "Save Script State", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 		public void SaveState(StreamWriter sw)
@@ -259,7 +266,7 @@ namespace SaveScriptState
 			// scanned above.
 			foreach (var di2 in di.Parent.GetDirectories())
 			{
-				if (!di2.Name.Equals(di.Name))
+				if (!di2.Name.Equals(di.Name, StringComparison.OrdinalIgnoreCase))
 				{
 					ScanDirectory(di2, sw);
 				}

@@ -80,18 +80,20 @@ namespace SaveScriptState
 		{
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
-			SelectProject sp = new SelectProject();
-			// If only one project.
-			string dir = sp.FindProjects(projectDir);
-			if (!string.IsNullOrEmpty(dir))
+			using (SelectProject sp = new SelectProject())
 			{
-				return dir;
+				// If only one project.
+				string dir = sp.FindProjects(projectDir);
+				if (!string.IsNullOrEmpty(dir))
+				{
+					return dir;
+				}
+				if (sp.ShowDialog() != DialogResult.OK)
+				{
+					return string.Empty;
+				}
+				return sp.ProjectDir;
 			}
-			if (sp.ShowDialog() != DialogResult.OK)
-			{
-				return string.Empty;
-			}
-			return sp.ProjectDir;
 		}
 		protected virtual void OnStartProgress()
 		{

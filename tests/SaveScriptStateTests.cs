@@ -102,6 +102,25 @@ namespace SaveScriptState.Tests
 			sss.EndProgress += (s, e) => events.Add("end");
 			sss.SaveState();
 			Assert.Equal(new[] { "start", "script.project", "a.script", "t.link", "s.script", "end" }, events);
+			// A script that cannot be read still ends the progress, and the error is shown.
+			events.Clear();
+			var shown = new List<string>();
+			using (new FileStream(Path.Combine(root, "W/Shared/s.script"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+			using (var timer = new Timer { Interval = 50 })
+			{
+				timer.Tick += (s, e) =>
+				{
+					foreach (var box in Application.OpenForms.Cast<Form>().ToList())
+					{
+						shown.Add(box.Text);
+						box.Close();
+					}
+				};
+				timer.Start();
+				sss.SaveState();
+			}
+			Assert.Equal(new[] { "start", "script.project", "a.script", "t.link", "end" }, events);
+			Assert.Equal(new[] { "Save Script State" }, shown);
 		}
 
 		[Fact]
