@@ -32,7 +32,6 @@ namespace SaveScriptState
 			using (StreamReader sr = new StreamReader(path))
 			{
 				string line;
-				int index = 0;
 				while ((line = sr.ReadLine()) != null)
 				{
 					lines.Add(line);
@@ -62,7 +61,6 @@ namespace SaveScriptState
 							sections.Add(intName.ToUpper(), 0);
 						}
 					}
-					++index;
 				}
 				sr.Close();
 			}
@@ -223,7 +221,6 @@ namespace SaveScriptState
 			{
 				return;
 			}
-			DirectoryInfo di = new DirectoryInfo(searchDir);
 			try
 			{
 				StringBuilder buf = new StringBuilder(255);
